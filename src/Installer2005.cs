@@ -3,6 +3,7 @@ using EnvDTE80;
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Thread = System.Threading.Thread;
 
 namespace ValreZo.WinForms.Installer
 {
