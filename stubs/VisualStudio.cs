@@ -72,7 +72,7 @@ namespace ValreZo.WinForms.Installer.Tests
 		public List<string> Commands = new List<string>();
 		public bool HasQuit;
 		public ToolBox Box = new ToolBox();
-		public Solution Sln = new Solution();
+		private Solution solution = new Solution();
 
 		public object Windows
 		{
@@ -81,7 +81,7 @@ namespace ValreZo.WinForms.Installer.Tests
 
 		public Solution Solution
 		{
-			get { return this.Sln; }
+			get { return this.solution; }
 		}
 
 		public void ExecuteCommand(string command, string args)

@@ -29,8 +29,8 @@ namespace ValreZo.WinForms.Installer.Tests
 			Installer2005.Install(this.Dte, false, new VSControl[] { new VSControl("ValreZo"), Control("ValreZo") });
 
 			Assert.Equal(new string[] { "Pointer", "ExtendedTree" }, this.vs.Box.Tab("ValreZo").ItemNames);
-			Assert.Equal("CSharp/WindowsApplication.zip", this.vs.Sln.OpenedProject);
-			Assert.False(this.vs.Sln.IsOpen);
+			Assert.Equal("CSharp/WindowsApplication.zip", this.vs.Solution.OpenedProject);
+			Assert.False(this.vs.Solution.IsOpen);
 			Assert.True(this.vs.HasQuit);
 		}
 
