@@ -149,84 +149,93 @@ namespace ValreZo.WinForms.Installer
 		}
 		internal static bool RegisterControls(EnvDTE.DTE dte, bool alreadyCreatedDTE, VSControl[] controls)
 		{
-			EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
-			EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
-			// Opening the Properties window first touches the environment's UI before the toolbox
-			// is changed.
-			dte.ExecuteCommand("View.PropertiesWindow", "");
-
-			foreach(VSControl ctrl in controls)
+			try
 			{
-				if(ctrl.IsToolBoxTab)
+				EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+				EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
+				// Opening the Properties window first touches the environment's UI before the toolbox
+				// is changed.
+				dte.ExecuteCommand("View.PropertiesWindow", "");
+
+				foreach(VSControl ctrl in controls)
 				{
-					EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
-					if(tab == null)
-						tab = tabs.Add(ctrl.TabName);
-				}
-				else
-				{
-					EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
-					if(tab != null && !ctrl.IsToolBoxTab)
+					if(ctrl.IsToolBoxTab)
 					{
-						tab.Activate();
-						tab.ToolBoxItems.Add(tab.Name, ctrl.AssemblyPath, EnvDTE.vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
+						EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
+						if(tab == null)
+							tab = tabs.Add(ctrl.TabName);
+					}
+					else
+					{
+						EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
+						if(tab != null && !ctrl.IsToolBoxTab)
+						{
+							tab.Activate();
+							tab.ToolBoxItems.Add(tab.Name, ctrl.AssemblyPath, EnvDTE.vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent);
+						}
 					}
 				}
 			}
-
-			if(!alreadyCreatedDTE)
-				dte.Quit();
+			finally
+			{
+				// Quit even when a call fails, so that no instance started for this is left running.
+				if(!alreadyCreatedDTE)
+					dte.Quit();
+			}
 
 			return true;
 		}
 		
 		internal static bool UnregisterControls(EnvDTE.DTE dte, bool alreadyCreatedDTE, VSControl[] controls)
 		{
-			EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
-
-			EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
-			dte.ExecuteCommand("View.PropertiesWindow", "");
-
-			foreach(VSControl ctrl in controls)
+			try
 			{
-				if(ctrl.IsToolBoxTab)
-				{
-					EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
-					// The tab is deleted only when exactly one item remains; a tab holding other
-					// controls is kept.
-					if(tab != null && tab.ToolBoxItems.Count == 1)
-					{
-						tab.Activate();
-						tab.Delete();
-					}
-				}
-				else
-				{
-					EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
-					if(tab != null && !ctrl.IsToolBoxTab)
-					{
-						tab.Activate();
+				EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
 
-						if(File.Exists(ctrl.AssemblyPath))
+				EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
+				dte.ExecuteCommand("View.PropertiesWindow", "");
+
+				foreach(VSControl ctrl in controls)
+				{
+					if(ctrl.IsToolBoxTab)
+					{
+						EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
+						// The tab is deleted only when exactly one item remains; a tab holding other
+						// controls is kept.
+						if(tab != null && tab.ToolBoxItems.Count == 1)
 						{
-							// Item names are matched by suffix against the full type names in the
-							// assembly. An item whose name is a suffix of any type is deleted;
-							// only the first match deletes it.
-							Assembly assemb = System.Reflection.Assembly.LoadFile(ctrl.AssemblyPath);
-							Type[] types = assemb.GetTypes();
+							tab.Activate();
+							tab.Delete();
+						}
+					}
+					else
+					{
+						EnvDTE.ToolBoxTab tab = GetToolBoxTab(tabs, ctrl.TabName);
+						if(tab != null && !ctrl.IsToolBoxTab)
+						{
+							tab.Activate();
 
-							// Deleting items while enumerating this collection relies on EnvDTE
-							// allowing it.
-							foreach(EnvDTE.ToolBoxItem item in tab.ToolBoxItems)
+							if(File.Exists(ctrl.AssemblyPath))
 							{
-								Type type = assemb.GetType(item.Name);
-								foreach(Type ttype in types)
+								// Item names are matched by suffix against the full type names in the
+								// assembly. An item whose name is a suffix of any type is deleted;
+								// only the first match deletes it.
+								Assembly assemb = System.Reflection.Assembly.LoadFile(ctrl.AssemblyPath);
+								Type[] types = assemb.GetTypes();
+
+								// Deleting items while enumerating this collection relies on EnvDTE
+								// allowing it.
+								foreach(EnvDTE.ToolBoxItem item in tab.ToolBoxItems)
 								{
-									if(ttype.FullName.EndsWith(item.Name))
+									Type type = assemb.GetType(item.Name);
+									foreach(Type ttype in types)
 									{
-										item.Select();
-										item.Delete();
-										break;
+										if(ttype.FullName.EndsWith(item.Name))
+										{
+											item.Select();
+											item.Delete();
+											break;
+										}
 									}
 								}
 							}
@@ -234,9 +243,12 @@ namespace ValreZo.WinForms.Installer
 					}
 				}
 			}
-
-			if(!alreadyCreatedDTE)
-				dte.Quit();
+			finally
+			{
+				// Quit even when a call fails, so that no instance started for this is left running.
+				if(!alreadyCreatedDTE)
+					dte.Quit();
+			}
 
 			return true;
 		}

@@ -51,7 +51,8 @@ namespace ValreZo.WinForms.Installer
 					trys++;
 					
 				}while(!ret && trys < 3);
-				if(!ret)
+				// The instances may have been closed before the last prompt was answered.
+				if(!ret && Process.GetProcessesByName("devenv").Length > 0)
 				{
 					// This throw happens outside any try, so it stops the install instead of only
 					// showing a message.

@@ -14,6 +14,7 @@ namespace ValreZo.WinForms.Installer
 	{
 		private EnvDTE.DTE dte;
 		private VSControl[] controls;
+		private Exception error;
 		
 		public static void Install(EnvDTE.DTE dte, bool alreadyCreatedDTE, VSControl[] controls)
 		{
@@ -31,12 +32,23 @@ namespace ValreZo.WinForms.Installer
 			// had open is left running.
 			if(!alreadyCreatedDTE)
 				dte.Quit();
+			// A failure on the thread is thrown here, on the caller's thread, once the instance is quit.
+			if(inst.error != null)
+				throw inst.error;
 		}
 
 		private void InstallInternal()
 		{
 			Register();
-			InstallControl();
+			try
+			{
+				InstallControl();
+			}
+			catch(Exception ex)
+			{
+				// Kept for Install: an exception left unhandled here would end the setup process.
+				this.error = ex;
+			}
 			Revoke();
 			// Collecting and waiting for finalizers lets the COM wrappers created on this thread
 			// be released before it exits.
@@ -47,7 +59,9 @@ namespace ValreZo.WinForms.Installer
 		private void InstallControl()
 		{
 			//create a new solution
-			string name = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetTempFileName());
+			string tempFile = System.IO.Path.GetTempFileName();
+			System.IO.File.Delete(tempFile);
+			string name = System.IO.Path.GetFileNameWithoutExtension(tempFile);
 			string solutionDir = string.Format(@"{0}{1}",
 				System.IO.Path.GetTempPath(), name);
 			string tempName = "dummyproj";
@@ -85,8 +99,9 @@ namespace ValreZo.WinForms.Installer
 				}
 			}
 			
-			//close the solution
+			//close the solution and remove its temporary folder
 			sol.Close(false);
+			System.IO.Directory.Delete(solutionDir, true);
 		}
 
 		// ***********************************************************************

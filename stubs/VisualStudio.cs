@@ -265,6 +265,8 @@ namespace ValreZo.WinForms.Installer.Tests
 
 		public object AddFromTemplate(string fileName, string destination, string projectName, bool exclusive)
 		{
+			// As Visual Studio does, the project is made in its destination folder.
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(destination, projectName));
 			this.OpenedProject = fileName;
 			this.IsOpen = true;
 			return null;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
@@ -31,6 +32,15 @@ namespace ValreZo.WinForms.Installer.Tests
 			Assert.Equal(new string[] { "Pointer", "ExtendedTree" }, this.vs.Box.Tab("ValreZo").ItemNames);
 			Assert.Equal("CSharp/WindowsApplication.zip", this.vs.Solution.OpenedProject);
 			Assert.False(this.vs.Solution.IsOpen);
+			Assert.True(this.vs.HasQuit);
+		}
+
+		[Fact]
+		public void Install2005HandsAFailureOnItsThreadToTheCallerAndStillQuits()
+		{
+			VSControl missing = new VSControl(Path.Combine(Path.GetTempPath(), "Missing.dll"), "ValreZo");
+
+			Assert.IsType<FileNotFoundException>(Record.Exception(delegate { Installer2005.Install(this.Dte, false, new VSControl[] { new VSControl("ValreZo"), missing }); }));
 			Assert.True(this.vs.HasQuit);
 		}
 
