@@ -227,10 +227,9 @@ namespace ValreZo.WinForms.Installer
 								// allowing it.
 								foreach(EnvDTE.ToolBoxItem item in tab.ToolBoxItems)
 								{
-									Type type = assemb.GetType(item.Name);
-									foreach(Type ttype in types)
+									foreach(Type type in types)
 									{
-										if(ttype.FullName.EndsWith(item.Name))
+										if(type.FullName.EndsWith(item.Name))
 										{
 											item.Select();
 											item.Delete();

@@ -82,7 +82,7 @@ namespace ValreZo.WinForms.Installer
 					ctrls[0] = new VSControl(this.tabName);
 					ctrls[1] = new VSControl(dllPath,this.tabName);
 					
-					bool ret = DevEnvironment.RegisterControls(DTEVersion.VS2005, ctrls);
+					DevEnvironment.RegisterControls(DTEVersion.VS2005, ctrls);
 					// The full assembly path is saved here so that Uninstall can read it back.
 					savedState.Add("InstallPath", dllPath);
 				}

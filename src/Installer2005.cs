@@ -71,7 +71,7 @@ namespace ValreZo.WinForms.Installer
 			
 			// A solution with a Windows Forms project is opened first; toolbox items are added
 			// while that project is open.
-			Project newProj = sol.AddFromTemplate(projectTemplatePath, solutionDir, tempName, false);
+			sol.AddFromTemplate(projectTemplatePath, solutionDir, tempName, false);
 			
 			//grab the ToolBoxTabs and empty the tab
 			EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
