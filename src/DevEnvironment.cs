@@ -151,7 +151,7 @@ namespace ValreZo.WinForms.Installer
 		{
 			try
 			{
-				EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+				EnvDTE.Window wnd = dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
 				EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
 				// Opening the Properties window first touches the environment's UI before the toolbox
 				// is changed.
@@ -190,7 +190,7 @@ namespace ValreZo.WinForms.Installer
 		{
 			try
 			{
-				EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+				EnvDTE.Window wnd = dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
 
 				EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
 				dte.ExecuteCommand("View.PropertiesWindow", "");

@@ -74,7 +74,7 @@ namespace ValreZo.WinForms.Installer
 			sol.AddFromTemplate(projectTemplatePath, solutionDir, tempName, false);
 			
 			//grab the ToolBoxTabs and empty the tab
-			EnvDTE.Window wnd = dte.Windows.Item(@"{B1E99781-AB81-11D0-B683-00AA00A3EE26}");
+			EnvDTE.Window wnd = dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
 			EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
 
 			foreach(VSControl ctrl in this.controls)

@@ -108,7 +108,7 @@ namespace ValreZo.WinForms.Installer.Tests
 
 		public object Item(object kind)
 		{
-			if(!"{B1E99781-AB81-11D0-B683-00AA00A3EE26}".Equals(kind))
+			if(!EnvDTE.Constants.vsWindowKindToolbox.Equals(kind))
 				throw new ArgumentException("No window of kind " + kind);
 			return this;
 		}
