@@ -299,17 +299,17 @@ namespace ValreZo.WinForms.Installer
 			{
 				// Names are compared case-insensitively with English culture rules, so the lookup
 				// doesn't depend on the machine's culture.
-				if(smenglish.CompareInfo.Compare(t.Name, tabName, CompareOptions.IgnoreCase) == 0)
+				if(english.CompareInfo.Compare(t.Name, tabName, CompareOptions.IgnoreCase) == 0)
 					return t;
 			}
 			return null;
 		}
 
-		internal static EnvDTE.ToolBoxItem GetToolBoxItem(EnvDTE.ToolBoxItems items, string itemPath)
+		internal static EnvDTE.ToolBoxItem GetToolBoxItem(EnvDTE.ToolBoxItems items, string itemName)
 		{
 			foreach(EnvDTE.ToolBoxItem t in items)
 			{
-				if(smenglish.CompareInfo.Compare(t.Name, itemPath, CompareOptions.IgnoreCase) == 0)
+				if(english.CompareInfo.Compare(t.Name, itemName, CompareOptions.IgnoreCase) == 0)
 					return t;
 			}
 			return null;
@@ -324,6 +324,6 @@ namespace ValreZo.WinForms.Installer
 			return attrs.Length>0 ? ((DescriptionAttribute)attrs[0]).Description : value.ToString();
 		}
 
-		internal static CultureInfo smenglish = CultureInfo.CreateSpecificCulture("en");
+		internal static CultureInfo english = CultureInfo.CreateSpecificCulture("en");
 	}
 }

@@ -35,7 +35,7 @@ namespace ValreZo.WinForms.Installer
 			{
 				// The user gets at most three prompts to close the running instances before
 				// installation is cancelled.
-				int trys = 0;
+				int tries = 0;
 				bool ret;
 				do
 				{
@@ -48,9 +48,9 @@ namespace ValreZo.WinForms.Installer
 					MessageBox.Show("The Setup cannot continue while Visual Studio is open.\nYou must close all instances of Visual Studio.", @"Installer",
 						MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					ret = false;
-					trys++;
+					tries++;
 					
-				}while(!ret && trys < 3);
+				}while(!ret && tries < 3);
 				// The instances may have been closed before the last prompt was answered.
 				if(!ret && Process.GetProcessesByName("devenv").Length > 0)
 				{

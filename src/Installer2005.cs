@@ -73,7 +73,7 @@ namespace ValreZo.WinForms.Installer
 			// while that project is open.
 			sol.AddFromTemplate(projectTemplatePath, solutionDir, tempName, false);
 			
-			//grab the ToolBoxTabs and empty the tab
+			//grab the ToolBoxTabs
 			EnvDTE.Window wnd = dte.Windows.Item(EnvDTE.Constants.vsWindowKindToolbox);
 			EnvDTE.ToolBoxTabs tabs = (wnd.Object as EnvDTE.ToolBox).ToolBoxTabs;
 
@@ -113,7 +113,7 @@ namespace ValreZo.WinForms.Installer
 		private void Register()
 		{
 			IOleMessageFilter oldFilter;
-			//alter ole filter (if needed) - class implements IOlMessageFilter interface
+			//alter ole filter (if needed) - class implements IOleMessageFilter interface
 			Installer2005.CoRegisterMessageFilter(this, out oldFilter);
 		}
 
